@@ -59,10 +59,10 @@ namespace Common.Robot
                 // a tile. With SIZE_TILE 1, a fixedDeltaTime of 0.02 and 500 ms, the step is 0.04,
                 // so a tile takes 25 steps.
                 float movingStep = (Constants.SIZE_TILE * Time.fixedDeltaTime) /
-                    (robot.simulationManager.parameters.TimeRobotPerTile / 1000);
+                    (robot.simulationManager.parameters.TimeRobotPerTile / 1000f);
                 // Rotation is spread over the same tile time. At 90 degrees and 500 ms, each step
                 // turns 3.6 degrees.
-                float rotationStep = (robot.simulationManager.parameters.Rotation * Time.fixedDeltaTime) / (robot.simulationManager.parameters.TimeRobotPerTile / 1000);
+                float rotationStep = (robot.simulationManager.parameters.Rotation * Time.fixedDeltaTime) / (robot.simulationManager.parameters.TimeRobotPerTile / 1000f);
                 monoBehaviourRobot.transform.localPosition = Vector3.MoveTowards(monoBehaviourRobot.transform.localPosition, new Vector3(
                         robot.simulationManager.GetCurrentNode(monoBehaviourRobot.gameObject.GetInstanceID()).GridPosition.Row *
                         Constants.SIZE_TILE, 
