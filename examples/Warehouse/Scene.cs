@@ -44,7 +44,8 @@ namespace WarehouseExample
             var (managerType, robotType) = Modes[mode];
 
             var robot = Inactive("Robot");
-            Set(robot.AddComponent(robotType), "idleColor", new Material {color = new Color(0.2f, 0.4f, 0.9f)});
+            var idleColor = new Material {color = new Color(0.2f, 0.4f, 0.9f)};
+            Set(robot.AddComponent(robotType), "idleColor", idleColor);
             var brain = robot.AddComponent<BehaviorParameters>().BrainParameters;
             if (typeof(Agent).IsAssignableFrom(robotType))
             {
@@ -52,7 +53,7 @@ namespace WarehouseExample
                 brain.ActionSpec = ActionSpec.MakeDiscrete(new int[Constants.ACTION_SIZE]);
             }
             var cube = Child(Child(robot, Constants.ROBOT_AGENT), Constants.ROBOT_AGENTCUBE_BLUE);
-            cube.AddComponent<MeshRenderer>();
+            cube.AddComponent<MeshRenderer>().sharedMaterial = idleColor;
             Child(cube, Constants.ROBOT_CROSS_PART_1).AddComponent<MeshRenderer>();
             Child(cube, Constants.ROBOT_CROSS_PART_2).AddComponent<MeshRenderer>();
 

@@ -32,6 +32,8 @@ namespace UnityEngine
                 ? target
                 : current + (target - current) / distance * maxDistanceDelta;
         }
+
+        public override string ToString() => $"({x}, {y}, {z})";
     }
 
     public record struct Quaternion(float x, float y, float z, float w)
