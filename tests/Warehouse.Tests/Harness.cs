@@ -22,6 +22,7 @@ namespace Warehouse.Tests
         /// </summary>
         public static Scene Load(string mode, params (string File, string Path, string Json)[] changes)
         {
+            if (Folder != null) Directory.Delete(Folder, true);
             Folder = Directory.CreateTempSubdirectory("warehouse").FullName;
             foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets")))
                 File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
