@@ -62,12 +62,13 @@ namespace Warehouse.Tests
             Assert.True(look.magnitude < 1e-4f);
 
             // Robot 0 is handed task 0 and picks it up in the first tick, delivers it in the fourth.
-            var robot = scene.Manager.robotGameObjects[scene.RobotIds()[0]].transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE);
+            Transform Cube(int robot) => scene.Manager.robotGameObjects[scene.RobotIds()[robot]].transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE);
+            var robot = Cube(0);
             var idleColor = robot.GetComponent<Renderer>().material.color;
             Assert.False(robot.Find(Constants.ROBOT_CROSS_PART_1).gameObject.activeSelf);
             while (dispatcher.Exchanges < 1) scene.Step();
             Assert.Equal(taskColor, robot.GetComponent<Renderer>().material.color);
-            Assert.NotEqual(taskColor, scene.Manager.robotGameObjects[scene.RobotIds()[1]].transform.Find(Constants.ROBOT_AGENT).Find(Constants.ROBOT_AGENTCUBE_BLUE).GetComponent<Renderer>().material.color);
+            Assert.NotEqual(taskColor, Cube(1).GetComponent<Renderer>().material.color);
             foreach (var cross in new[] {Constants.ROBOT_CROSS_PART_1, Constants.ROBOT_CROSS_PART_2})
             {
                 Assert.True(robot.Find(cross).gameObject.activeSelf);
