@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Common.Warehouse;
 using DefaultNamespace;
 using Newtonsoft.Json.Linq;
 using Unity.MLAgents;
@@ -65,6 +66,14 @@ namespace Warehouse.Tests
                 Assert.Contains(position, scene.Manager.endPoints.Keys);
                 Assert.False(other.HasEndPoint(position));
             });
+        }
+
+        [Fact]
+        public void RandomTasksNeedNoTasksFile()
+        {
+            var parameters = new WarehouseParameters {Matrix = new int[0][], NumberOfTasks = 2, RandomTasks = true};
+
+            Assert.Empty(new ReadTasks(null, parameters, true).ListOfTasks);
         }
 
         [Theory]

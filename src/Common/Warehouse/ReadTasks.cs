@@ -47,7 +47,11 @@ namespace Common.Warehouse
             // Order matters: positions and priorities are checked before the count, so a malformed
             // task is reported first.
             CheckProvidedTasks(ListOfTasks, parameters.Matrix, isOnline);
-            CheckNumberOfTasks(ListOfTasks, parameters.NumberOfTasks, isOnline);
+            // Random tasks are generated as they are needed, so no task list is counted.
+            if (!parameters.RandomTasks)
+            {
+                CheckNumberOfTasks(ListOfTasks, parameters.NumberOfTasks, isOnline);
+            }
         }
 
         // Check validity of provided tasks (from list of tasks or random)
