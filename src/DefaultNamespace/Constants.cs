@@ -69,9 +69,9 @@ namespace DefaultNamespace
         /// <summary>
         /// The only priorities that task validation accepts.
         /// </summary>
-        public static readonly int PRIORITIY_LOW = 1;
-        public static readonly int PRIORITIY_MEDIUM = 2;
-        public static readonly int PRIORITIY_HIGH = 3;
+        public static readonly int PRIORITY_LOW = 1;
+        public static readonly int PRIORITY_MEDIUM = 2;
+        public static readonly int PRIORITY_HIGH = 3;
         
         public static readonly string INPUT_OUTPUT_FILE = "InputOutput.json";
     }

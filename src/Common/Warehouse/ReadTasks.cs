@@ -82,8 +82,8 @@ namespace Common.Warehouse
                                         "Should be equal to 0 or field should be removed.");
                 }
 
-                if (task.Priority != Constants.PRIORITIY_LOW && task.Priority != Constants.PRIORITIY_MEDIUM &&
-                    task.Priority != Constants.PRIORITIY_HIGH)
+                if (task.Priority != Constants.PRIORITY_LOW && task.Priority != Constants.PRIORITY_MEDIUM &&
+                    task.Priority != Constants.PRIORITY_HIGH)
                 {
                     throw new Exception($"Provided task {task} has a invalid priority: {task.Priority}");
                 }
