@@ -7,7 +7,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 using Common.Warehouse;
-using Grid = Common.Scripts.Position;
 
 namespace Common.Robot
 {
@@ -87,10 +86,10 @@ namespace Common.Robot
             var monoBehaviourRobot = robot.GetMonoBehaviour();
             
             sensor.AddObservation(monoBehaviourRobot.gameObject.GetInstanceID());
-            var simulateNode = robot.simulationManager.GetCurrentNode(monoBehaviourRobot.gameObject.GetInstanceID());
-            sensor.AddObservation(simulateNode.GridPosition.Row);
-            sensor.AddObservation(simulateNode.GridPosition.Column);
-            sensor.AddObservation(simulateNode.Degrees);
+            var currentNode = robot.simulationManager.GetCurrentNode(monoBehaviourRobot.gameObject.GetInstanceID());
+            sensor.AddObservation(currentNode.GridPosition.Row);
+            sensor.AddObservation(currentNode.GridPosition.Column);
+            sensor.AddObservation(currentNode.Degrees);
         }
 
         /// <summary>
@@ -127,7 +126,7 @@ namespace Common.Robot
                 // The node is stored under the id sent in the action. PickUp and Deliver check the
                 // node under this robot's own id, so they see the new position only if the two ids
                 // match.
-                robot.simulationManager.currentNodes[robotInstanceId] = new Common.Scripts.Node(new Grid(row, column), deg);
+                robot.simulationManager.currentNodes[robotInstanceId] = new Common.Scripts.Node(new Position(row, column), deg);
                 // Pick-up runs before delivery. With both flags set, delivery fails unless the
                 // pick-up and delivery cells coincide.
                 if (pickup == 1)
@@ -185,14 +184,13 @@ namespace Common.Robot
             
             if (!robot.assignedTask.PickUp.Equals(robot.simulationManager.currentNodes[monoBehaviourRobot.gameObject.GetInstanceID()].GridPosition))
             {
-                var temp = robot.simulationManager.currentNodes[monoBehaviourRobot.gameObject.GetInstanceID()].GridPosition;
                 throw new Exception($"robot {monoBehaviourRobot.gameObject.GetInstanceID()} " +
-                                    $"at location {temp} received pickup action " +
+                                    $"at location {robot.simulationManager.currentNodes[monoBehaviourRobot.gameObject.GetInstanceID()].GridPosition} received pickup action " +
                                     $"but its pickup location is {robot.assignedTask.PickUp}");
             }
 
             ActivateCross(robot, robot.assignedTask);
-            // Report that that the robot picked up the assigned task
+            // Report that the robot picked up the assigned task
             robot.simulationManager.stats.TaskPickedUp(robot.assignedTask, robot.simulationManager.timeStep);
         }
 
@@ -202,9 +200,8 @@ namespace Common.Robot
             
             if (!robot.assignedTask.Delivery.Equals(robot.simulationManager.currentNodes[monoBehaviourRobot.gameObject.GetInstanceID()].GridPosition))
             {
-                var temp = robot.simulationManager.currentNodes[monoBehaviourRobot.gameObject.GetInstanceID()].GridPosition;
                 throw new Exception($"robot {monoBehaviourRobot.gameObject.GetInstanceID()} " +
-                                    $"at location {temp} received deliver action " +
+                                    $"at location {robot.simulationManager.currentNodes[monoBehaviourRobot.gameObject.GetInstanceID()].GridPosition} received deliver action " +
                                     $"but its deliver location is {robot.assignedTask.Delivery}");
             }
 
@@ -212,7 +209,7 @@ namespace Common.Robot
             // recorded before removal, and a new task is added only after the delivered one is
             // removed.
             var deliveredTask = robot.assignedTask;
-            // Report that that the robot delivered the assigned task
+            // Report that the robot delivered the assigned task
             robot.simulationManager.stats.TaskDelivered(robot.assignedTask, robot.simulationManager.timeStep);
             RemoveTask(robot, defaultColor);
             robot.simulationManager.RemoveTask(deliveredTask);
