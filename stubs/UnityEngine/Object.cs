@@ -55,7 +55,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf { get; internal set; } = true;
 
         public bool activeInHierarchy =>

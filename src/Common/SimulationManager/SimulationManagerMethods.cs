@@ -200,13 +200,13 @@ namespace Common.SimulationManager
                     // Pick up
                     if (pickUp == 1)
                     {
-                        simulationManager.robotGameObjects[instanceId].gameObject.GetComponent<T>().PickUp();
+                        simulationManager.robotGameObjects[instanceId].GetComponent<T>().PickUp();
                     }
 
                     // Deliver
                     if (deliver == 1)
                     {
-                        simulationManager.robotGameObjects[instanceId].gameObject.GetComponent<T>().Deliver();
+                        simulationManager.robotGameObjects[instanceId].GetComponent<T>().Deliver();
                     }
                 }
             }
@@ -466,7 +466,7 @@ namespace Common.SimulationManager
             {
                 // The file is always named Stats.json, and File.WriteAllText replaces any earlier
                 // file there.
-                var path = Path.Combine(simulationManager.statsDirectory, "Stats.json");
+                var path = Path.Combine(simulationManager.statsDirectory, Constants.STATS_FILE);
                 try
                 {
                     simulationManager.stats.SaveStatistics(path);
