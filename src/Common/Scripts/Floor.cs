@@ -73,7 +73,7 @@ namespace Common.Scripts
                         tileInstance.GetComponent<BoxCollider>().enabled = 
                             simulationManager.parameters.Matrix[i][j] == Constants.CODE_WALL;
                         tileInstance.GetComponent<BoxCollider>().isTrigger =
-                            simulationManager.parameters.Matrix[i][j] == Constants.CODE_WALL;;
+                            simulationManager.parameters.Matrix[i][j] == Constants.CODE_WALL;
                         tileInstance.transform.localScale =
                             new Vector3(Constants.SIZE_TILE, 
                                 simulationManager.parameters.Matrix[i][j] == Constants.CODE_WALL? 
@@ -89,13 +89,10 @@ namespace Common.Scripts
                 // This must run after the grid loop fills endPoints. A task whose pick-up or
                 // delivery is not an end-point cell throws KeyNotFoundException. When two tasks
                 // share a cell, the later one iterated sets its look.
-                foreach (var taskerPair in simulationManager.currentTasks)
+                foreach (var taskPair in simulationManager.currentTasks)
                 {
-                    var tempPickUpPosition = taskerPair.Key.PickUp;
-                    var tempDeliveryPosition = taskerPair.Key.Delivery;
-                    
-                    simulationManager.endPoints[tempPickUpPosition].GetComponent<EndPoint>().SetAsPickUp(taskerPair.Key);
-                    simulationManager.endPoints[tempDeliveryPosition].GetComponent<EndPoint>().SetAsDelivery(taskerPair.Key);
+                    simulationManager.endPoints[taskPair.Key.PickUp].GetComponent<EndPoint>().SetAsPickUp(taskPair.Key);
+                    simulationManager.endPoints[taskPair.Key.Delivery].GetComponent<EndPoint>().SetAsDelivery(taskPair.Key);
                 }
 
                 SetCamera();
