@@ -22,10 +22,9 @@ namespace Common.SideChannels
 
         public void SendEnv(string message)
         {
-            string data = message;
             using (var msgOut = new OutgoingMessage())
             {
-                msgOut.WriteString(data);
+                msgOut.WriteString(message);
                 // The message is queued, not sent at once. ML-Agents delivers it with the next
                 // environment exchange.
                 QueueMessageToSend(msgOut);

@@ -31,10 +31,9 @@ namespace Common.SideChannels
 
         public void SendEnv(string message)
         {
-            string data = message;
             using (var msgOut = new OutgoingMessage())
             {
-                msgOut.WriteString(data);
+                msgOut.WriteString(message);
                 QueueMessageToSend(msgOut);
             }
         }
