@@ -11,14 +11,14 @@ namespace Common.Scripts
         /// </summary>
         public static Bounds GetBoundsWithChildren(this GameObject gameObject)
         {
-            var thisRenderers = gameObject.GetComponentsInChildren<Renderer>();
-            Bounds bounds = thisRenderers.Length == 0 ? new Bounds() : thisRenderers[0].bounds;
+            var renderers = gameObject.GetComponentsInChildren<Renderer>();
+            Bounds bounds = renderers.Length == 0 ? new Bounds() : renderers[0].bounds;
             
-                for (var i = 1; i < thisRenderers.Length; i++)
+                for (var i = 1; i < renderers.Length; i++)
                 {
-                    if (thisRenderers[i].enabled)
+                    if (renderers[i].enabled)
                     {
-                        bounds.Encapsulate(thisRenderers[i].bounds);
+                        bounds.Encapsulate(renderers[i].bounds);
                     }
                 }
 

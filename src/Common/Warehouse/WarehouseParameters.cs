@@ -49,11 +49,11 @@ namespace Common.Warehouse
 		/// </summary>
 		public void CheckParameterValidity(bool isOnline)
 		{
-			var m = CheckMatrix();
+			var numberOfEndpoints = CheckMatrix();
 			CheckRotation();
 			CheckNumberOfRobots();
 			CheckValidityNodes();
-			CheckNumberOfTasks(m, isOnline);
+			CheckNumberOfTasks(numberOfEndpoints, isOnline);
 			CheckRandomTasks(isOnline);
 			CheckPriority();
 		}
